@@ -1,0 +1,10 @@
+using LogViewer.ViewModels;
+using System.Collections;
+
+namespace LogViewer.Contracts
+{
+  public interface ITimelineModel
+  {
+    IEnumerable CalculateShowData(CoreViewModel.LogDataFile logData, int logCategorySelectedInFile, bool isTwoColumns);
+  }
+}
