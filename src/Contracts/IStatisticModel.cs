@@ -1,5 +1,5 @@
 using LogViewer.ViewModels;
-using LogViewer.ViewModels.DiagramViewModel;
+using static LogViewer.ViewModels.DiagramViewModel;
 
 namespace LogViewer.Contracts
 {

@@ -1,6 +1,5 @@
 using LogViewer.Commands;
 using LogViewer.Converters;
-using LogViewer.Parsers;
 using LogViewer.Views;
 using Microsoft.Win32;
 using System;
