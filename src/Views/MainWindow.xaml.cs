@@ -43,6 +43,21 @@ public partial class MainWindow : Window
         ((CoreViewModel)DataContext).TimelineMarkerChangingTimeByKeyboard += OnTimelineMarkerChangingTimeByKeyboard;
         ((CoreViewModel)DataContext).TimelineMarkerChangingLogData += OnTimelineMarkerChangingLogData;
 
+        // Set here, before LoadFiles below, so that the diagrams follow files opened by the constructor.
+        _diagram1.ParentViewModel = (MainViewModel)DataContext;
+        _diagram2.ParentViewModel = (MainViewModel)DataContext;
+        _diagram3.ParentViewModel = (MainViewModel)DataContext;
+        _diagram4.ParentViewModel = (MainViewModel)DataContext;
+        _diagram5.ParentViewModel = (MainViewModel)DataContext;
+        _diagram6.ParentViewModel = (MainViewModel)DataContext;
+
+        _diagram21.ParentViewModel = (MainViewModel)DataContext;
+        _diagram22.ParentViewModel = (MainViewModel)DataContext;
+        _diagram23.ParentViewModel = (MainViewModel)DataContext;
+        _diagram24.ParentViewModel = (MainViewModel)DataContext;
+        _diagram25.ParentViewModel = (MainViewModel)DataContext;
+        _diagram26.ParentViewModel = (MainViewModel)DataContext;
+
         ((DiagramViewModel)_diagram1.DataContext).ControlPosition = 1;
         ((DiagramViewModel)_diagram2.DataContext).ControlPosition = 2;
         ((DiagramViewModel)_diagram3.DataContext).ControlPosition = 3;
