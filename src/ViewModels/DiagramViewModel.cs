@@ -1023,11 +1023,11 @@ namespace LogViewer.ViewModels
       {
         case nameof(LogCategories):
           _statisticModel.ResetQuantization();
+          OnPropertyChanged(nameof(LogCategories));
           LogCategorySelected = 0;
           LogCategorySelected2 = 0;
           LogCategorySelected3 = 0;
 
-          OnPropertyChanged(nameof(LogCategories));
           break;
 
         case nameof(MainViewModel.File1IsLoaded):
