@@ -204,7 +204,7 @@ namespace LogViewer.Commands
                             }
                             else
                             {
-                                if (pos < 6)
+                                if (pos < 7)
                                 {
                                     if (category == CoreViewModel.ListDiagramLogCategoriesSelected[pos + 6] &&
                                         CoreViewModel.ListDiagramChartModeTypes[pos] != CoreViewModel.ListDiagramChartModeTypes[pos + 6])
@@ -275,7 +275,7 @@ namespace LogViewer.Commands
             return true;
         }
 
-        private int CheckNewLogCategoryForLockedCategories(bool isIncrease, int nrOfDiagrams, bool isTwoColumns, int nrOfChange, int logCategoryToCheck)
+        private int CheckNewLogCategoryForLockedCategories(bool isIncrease, int nrOfDiagrams, bool isTwoColumns, int nrOfChange, int logCategoryToCheck, int nrOfCategoriesChecked = 1)
         {
             for (int posTo = 1; posTo <= 12; posTo++)
             {
@@ -284,7 +284,8 @@ namespace LogViewer.Commands
                     continue;
                 }
 
-                if (CoreViewModel.ListLockedDiagrams[posTo] && CoreViewModel.ListDiagramLogCategoriesSelected[posTo] == logCategoryToCheck)
+                if (CoreViewModel.ListLockedDiagrams[posTo] && CoreViewModel.ListDiagramLogCategoriesSelected[posTo] == logCategoryToCheck &&
+                    nrOfCategoriesChecked < _viewModel.LogCategories.Count)
                 {
                     nrOfChange++;
                     if (isIncrease)
@@ -309,7 +310,7 @@ namespace LogViewer.Commands
                             logCategoryToCheck = _viewModel.LogCategories.Count - 1;
                         }
                     }
-                    nrOfChange = CheckNewLogCategoryForLockedCategories(isIncrease, nrOfDiagrams, isTwoColumns, nrOfChange, logCategoryToCheck);
+                    nrOfChange = CheckNewLogCategoryForLockedCategories(isIncrease, nrOfDiagrams, isTwoColumns, nrOfChange, logCategoryToCheck, nrOfCategoriesChecked + 1);
                     break;
                 }
             }

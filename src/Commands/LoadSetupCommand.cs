@@ -43,6 +43,7 @@ namespace LogViewer.Commands
             }
             catch (Exception e)
             {
+                CoreViewModel.IsSetupOngoing = false;
                 MessageBox.Show(e.Message, "Error occurred !", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }

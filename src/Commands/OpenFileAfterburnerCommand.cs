@@ -14,7 +14,7 @@ namespace LogViewer.Commands
         private readonly CoreViewModel _viewModel;
         private List<string> _allLogLines;
         private List<string> _allLogLinesOrg;
-        private List<string> _listCategories;
+        private List<string> _listCategories = new List<string>();
         private CoreViewModel.OpenFileInfo _openFileInfo;
         private bool _fileIsRead = false;
         private int _firstCategoryPos;
@@ -128,6 +128,7 @@ namespace LogViewer.Commands
                 }
 
                 int nrCheck = -1;
+                int posBlockStart = pos;
                 List<string> colUnitsLocal = new List<string>();
 
                 do
@@ -136,7 +137,7 @@ namespace LogViewer.Commands
                     {
                         string[] sArrLocal = line.Split(new[] { _csvDelimiter });
 
-                        if (sArrLocal.Length < 3)
+                        if (sArrLocal.Length < 4)
                         {
                             break;
                         }
@@ -154,6 +155,11 @@ namespace LogViewer.Commands
                     line = _allLogLines[++pos];
                 }
                 while (pos < _allLogLines.Count - 1);
+
+                if (pos == posBlockStart)
+                {
+                    pos++;
+                }
 
                 if (colUnitsLocal.Count > colUnits.Count)
                 {
@@ -305,7 +311,7 @@ namespace LogViewer.Commands
                     nrOfLogEntries++;
 
                     // now collect values
-                    for (int pos = _firstCategoryPos; pos < sArr.Length; pos++)
+                    for (int pos = _firstCategoryPos; pos < _firstCategoryPos + nrOfCategories; pos++)
                     {
                         List<double> logDataChart = logDataTimeline[pos - _firstCategoryPos];
                         SortedDictionary<double, int> logDataStat = logDataStatistic[pos - _firstCategoryPos];

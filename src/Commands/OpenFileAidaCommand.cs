@@ -13,7 +13,7 @@ namespace LogViewer.Commands
         private readonly CoreViewModel _viewModel;
         private List<string> _allLogLines;
         private List<string> _allLogLinesOrg;
-        private List<string> _listCategories;
+        private List<string> _listCategories = new List<string>();
         private CoreViewModel.OpenFileInfo _openFileInfo;
         private bool _fileIsRead;
         private int _firstCategoryPos;
@@ -302,7 +302,7 @@ namespace LogViewer.Commands
 
                         logLinesCount++;
                         // start with first category column
-                        for (int partIdx = _firstCategoryPos; partIdx < parts.Length; partIdx++)
+                        for (int partIdx = _firstCategoryPos; partIdx < parts.Length && partIdx - _firstCategoryPos < logCategoriesCount; partIdx++)
                         {
                             List<double> timelineValues = logDataTimeline[partIdx - _firstCategoryPos];
                             SortedDictionary<double, int> statisticValues = logDataStatistic[partIdx - _firstCategoryPos];

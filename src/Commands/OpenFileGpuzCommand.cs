@@ -13,7 +13,7 @@ namespace LogViewer.Commands
         private readonly CoreViewModel _viewModel;
         private List<string> _allLogLines;
         private List<string> _allLogLinesOrg;
-        private List<string> _listCategories;
+        private List<string> _listCategories = new List<string>();
         private CoreViewModel.OpenFileInfo _openFileInfo;
         private bool _fileIsRead;
         private bool _commaIsDoubleSeparator;
@@ -58,7 +58,7 @@ namespace LogViewer.Commands
                 // search for repeated header
                 for (int logLineIndex = 1; logLineIndex < _allLogLines.Count; logLineIndex++)
                 {
-                    if (_allLogLines[logLineIndex].Substring(0, 20).Contains("Date"))
+                    if (_allLogLines[logLineIndex].Substring(0, Math.Min(20, _allLogLines[logLineIndex].Length)).Contains("Date"))
                     {
                         // same device or different device ?
                         if (_allLogLines[0] == _allLogLines[logLineIndex])
@@ -197,7 +197,7 @@ namespace LogViewer.Commands
                 for (int lineIdx = 0; lineIdx < _allLogLines.Count; lineIdx++)
                 {
                     string[] parts = _allLogLines[lineIdx].Split(',');
-                    if (parts.Length > 1)
+                    if (parts.Length - 2 >= logCategoriesCount)
                     {
                         bool addValue = ((lineIdx % step) == 0);
                         bool isFolgeWert = (logDataTimestamp.Count > 0);
@@ -220,7 +220,7 @@ namespace LogViewer.Commands
 
                         logLinesCount++;
                         // start with second column!
-                        for (int partIdx = 1; partIdx < parts.Length - 1; partIdx++)
+                        for (int partIdx = 1; partIdx <= logCategoriesCount; partIdx++)
                         {
                             List<double> timelineValues = logDataTimeline[partIdx - 1];
                             SortedDictionary<double, int> statisticValues = logDataStatistic[partIdx - 1];

@@ -18,7 +18,7 @@ namespace LogViewer.Commands
     private readonly CoreViewModel _viewModel;
     private List<string> _allLogLines;
     private List<string> _allLogLinesOrg;
-    private List<string> _listCategories;
+    private List<string> _listCategories = new List<string>();
     private List<string> _listSensors;
     private CoreViewModel.OpenFileInfo _openFileInfo;
     private bool _fileIsRead;
@@ -146,8 +146,8 @@ namespace LogViewer.Commands
         _allLogLines.RemoveRange(0, 1);
 
         _listSensors = null;
-        if (_allLogLines[_allLogLines.Count - 1].Substring(0, 2) == ",," && _isOldDateTimeFormat
-            || _allLogLines[_allLogLines.Count - 1].Substring(0, 1) == "," && _isNewDateTimeFormat)
+        if (_allLogLines[_allLogLines.Count - 1].StartsWith(",,") && _isOldDateTimeFormat
+            || _allLogLines[_allLogLines.Count - 1].StartsWith(",") && _isNewDateTimeFormat)
           {
           List<string> listSensors = SplitLogFileCategories(_allLogLines[_allLogLines.Count - 1]);
           _listSensors = new List<string>();
@@ -174,8 +174,8 @@ namespace LogViewer.Commands
 
         MakeCategoriesUnique();
         _nrOfCategories = _listCategories.Count;
-        if (_allLogLines[_allLogLines.Count - 1].Substring(0, 9) == "Date,Time" && _isOldDateTimeFormat
-            || _allLogLines[_allLogLines.Count - 1].Substring(0, 9) == "Date/Time" && _isNewDateTimeFormat)
+        if (_allLogLines[_allLogLines.Count - 1].StartsWith("Date,Time") && _isOldDateTimeFormat
+            || _allLogLines[_allLogLines.Count - 1].StartsWith("Date/Time") && _isNewDateTimeFormat)
           {
           List<string> listCategoriesWithComment = SplitLogFileCategories(_allLogLines[_allLogLines.Count - 1]);
           if (listCategoriesWithComment.Count > listCategoriesCount)

@@ -239,7 +239,7 @@ namespace LogViewer.Models
 			{
 				double actDependentValue = (rangeIndex * step) + offset;
 				actDependentValue = this.RoundKey(actDependentValue);
-				actNewQuantizationStatistic.Add(actDependentValue, 0);
+				actNewQuantizationStatistic[actDependentValue] = 0;
 			}
 
 			foreach (KeyValuePair<double, int> entry in actLogDataStatistic)

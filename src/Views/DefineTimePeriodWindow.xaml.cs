@@ -388,11 +388,11 @@ namespace LogViewer.Views
             _max = valuesList.Max();
 
             // A flat series would give a marker line of zero height, so the range is widened by
-            // 10% each way; for example, 50 becomes 45 to 55.
+            // 10% each way; for example, 50 becomes 45 to 55, and a flat 0 becomes -1 to 1.
             if (object.Equals(_min, _max))
             {
-                _min = _min - (_min * 0.1);
-                _max = _max + (_max * 0.1);
+                _min = _min == 0 ? -1 : _min - (_min * 0.1);
+                _max = _max == 0 ? 1 : _max + (_max * 0.1);
             }
         }
 

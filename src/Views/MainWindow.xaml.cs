@@ -233,7 +233,7 @@ public partial class MainWindow : Window
 
         foreach (string file in files)
         {
-            if (!file.EndsWith(_setupFileExtension) && !file.EndsWith(_styleFileExtension))
+            if (!file.ToLower().EndsWith(_setupFileExtension) && !file.ToLower().EndsWith(_styleFileExtension))
             {
                 filesList.Add(file);
             }
@@ -241,7 +241,7 @@ public partial class MainWindow : Window
 
         foreach (string file in files)
         {
-            if (file.EndsWith(_setupFileExtension))
+            if (file.ToLower().EndsWith(_setupFileExtension))
             {
                 filesList.Add(file);
                 break;
@@ -251,7 +251,7 @@ public partial class MainWindow : Window
         bool loadStyle = false;
         foreach (string file in files)
         {
-            if (file.EndsWith(_styleFileExtension))
+            if (file.ToLower().EndsWith(_styleFileExtension))
             {
                 filesList.Add(file);
                 loadStyle = true;
@@ -263,9 +263,9 @@ public partial class MainWindow : Window
         {
             foreach (string file in filesList)
             {
-                bool isSetupFile = file.EndsWith(_setupFileExtension);
+                bool isSetupFile = file.ToLower().EndsWith(_setupFileExtension);
 
-                if (file.EndsWith(_styleFileExtension))
+                if (file.ToLower().EndsWith(_styleFileExtension))
                 {
                     _darkMode.Visibility = Visibility.Collapsed;
                     ((MainViewModel)DataContext).IsDarkMode = false;
