@@ -310,24 +310,24 @@ namespace LogViewer.Models
 		internal bool QuantizationIsNeeded(DiagramViewModel.StatisticLogSeries statisticLogSeries)
 		{
 			DiagramViewModel.StatisticLogDataSeries statisticSeries1 = statisticLogSeries.StatisticLogSeries1;
-			DiagramViewModel.StatisticLogDataSeries statisticSeries1files = statisticLogSeries.StatisticLogSeries2;
-			DiagramViewModel.StatisticLogDataSeries statisticSeries1files2 = statisticLogSeries.StatisticLogSeries3;
+			DiagramViewModel.StatisticLogDataSeries statisticSeries2 = statisticLogSeries.StatisticLogSeries2;
+			DiagramViewModel.StatisticLogDataSeries statisticSeries3 = statisticLogSeries.StatisticLogSeries3;
 
 			bool isDataControlCategorySelected1 = statisticSeries1.LogCategorySelectedInFile >= 0;
-			bool isDataControlCategorySelected2 = statisticSeries1files.LogCategorySelectedInFile >= 0;
-			bool isDataControlCategorySelected3 = statisticSeries1files2.LogCategorySelectedInFile >= 0;
+			bool isDataControlCategorySelected2 = statisticSeries2.LogCategorySelectedInFile >= 0;
+			bool isDataControlCategorySelected3 = statisticSeries3.LogCategorySelectedInFile >= 0;
 			if (!isDataControlCategorySelected1 && !isDataControlCategorySelected2 && !isDataControlCategorySelected3)
 			{
 				return false;
 			}
 
 			CoreViewModel.LogDataFile logData1 = statisticSeries1.LogData;
-			CoreViewModel.LogDataFile logData2 = statisticSeries1files.LogData;
-			CoreViewModel.LogDataFile logData3 = statisticSeries1files2.LogData;
+			CoreViewModel.LogDataFile logData2 = statisticSeries2.LogData;
+			CoreViewModel.LogDataFile logData3 = statisticSeries3.LogData;
 
 			string selectedLogCategory1 = isDataControlCategorySelected1 ? logData1.LogCategories[statisticSeries1.LogCategorySelectedInFile] : string.Empty;
-			string selectedLogCategory2 = isDataControlCategorySelected2 ? logData2.LogCategories[statisticSeries1files.LogCategorySelectedInFile] : string.Empty;
-			string selectedLogCategory3 = isDataControlCategorySelected3 ? logData3.LogCategories[statisticSeries1files2.LogCategorySelectedInFile] : string.Empty;
+			string selectedLogCategory2 = isDataControlCategorySelected2 ? logData2.LogCategories[statisticSeries2.LogCategorySelectedInFile] : string.Empty;
+			string selectedLogCategory3 = isDataControlCategorySelected3 ? logData3.LogCategories[statisticSeries3.LogCategorySelectedInFile] : string.Empty;
 
 			int quantizationMaxInit = this.GetMaxNrOfRangesInit();
 			// Unselected slots contribute empty strings, so selecting only slots one and three
@@ -342,8 +342,8 @@ namespace LogViewer.Models
 			}
 
 			SortedDictionary<double, int> actLogDataStatistic1 = isDataControlCategorySelected1 ? logData1.LogDataStatistic[statisticSeries1.LogCategorySelectedInFile] : null;
-			SortedDictionary<double, int> actLogDataStatistic2 = isDataControlCategorySelected2 ? logData2.LogDataStatistic[statisticSeries1files.LogCategorySelectedInFile] : null;
-			SortedDictionary<double, int> actLogDataStatistic3 = isDataControlCategorySelected3 ? logData3.LogDataStatistic[statisticSeries1files2.LogCategorySelectedInFile] : null;
+			SortedDictionary<double, int> actLogDataStatistic2 = isDataControlCategorySelected2 ? logData2.LogDataStatistic[statisticSeries2.LogCategorySelectedInFile] : null;
+			SortedDictionary<double, int> actLogDataStatistic3 = isDataControlCategorySelected3 ? logData3.LogDataStatistic[statisticSeries3.LogCategorySelectedInFile] : null;
 			List<double> keysDiff = new List<double>();
 			if (actLogDataStatistic1 != null)
 			{

@@ -176,12 +176,12 @@ namespace LogViewer.UserControls
         // Select the way log data is read in 
         private void SelectLogFileType(LogFileType logFileType)
         {
-            var selLogFileTypeLWindow = new SelectLogFileTypeWindow(logFileType);    
+            var selLogFileTypeWindow = new SelectLogFileTypeWindow(logFileType);    
             // Show as dialog so that this function waits until user selected an item in selection window
-            selLogFileTypeLWindow.ShowDialog();
+            selLogFileTypeWindow.ShowDialog();
 
             // Now our member should have been set in child window's OnTileSelection()
-            switch (selLogFileTypeLWindow.SelectedLogFileType)
+            switch (selLogFileTypeWindow.SelectedLogFileType)
             {
                 case LogFileType.Afterburner:
                     ((MainViewModel)DataContext).UsedLogFileType = LogFileType.Afterburner;

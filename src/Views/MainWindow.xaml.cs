@@ -11,8 +11,8 @@ namespace LogViewer.Views;
 
 public partial class MainWindow : Window
 {
-    private static readonly GridLength _sSHideElement = new(0);
-    private static readonly GridLength _sSShowSplitter = new(5);
+    private static readonly GridLength _sHideElement = new(0);
+    private static readonly GridLength _sShowSplitter = new(5);
 
     private static readonly string _cmdLineArgStartupFileExtension = ".cla";
     private static readonly string _setupFileExtension = ".cfg";
@@ -328,17 +328,17 @@ public partial class MainWindow : Window
         _splitter5.Visibility  = Visibility.Collapsed;
         _splitter6.Visibility  = Visibility.Collapsed;
 
-        _diagram2RowDef.Height = _sSHideElement;
-        _diagram3RowDef.Height = _sSHideElement;
-        _diagram4RowDef.Height = _sSHideElement;
-        _diagram5RowDef.Height = _sSHideElement;
-        _diagram6RowDef.Height = _sSHideElement;
+        _diagram2RowDef.Height = _sHideElement;
+        _diagram3RowDef.Height = _sHideElement;
+        _diagram4RowDef.Height = _sHideElement;
+        _diagram5RowDef.Height = _sHideElement;
+        _diagram6RowDef.Height = _sHideElement;
 
-        _splitter2RowDef.Height = _sSHideElement;
-        _splitter3RowDef.Height = _sSHideElement;
-        _splitter4RowDef.Height = _sSHideElement;
-        _splitter5RowDef.Height = _sSHideElement;
-        _splitter6RowDef.Height = _sSHideElement;
+        _splitter2RowDef.Height = _sHideElement;
+        _splitter3RowDef.Height = _sHideElement;
+        _splitter4RowDef.Height = _sHideElement;
+        _splitter5RowDef.Height = _sHideElement;
+        _splitter6RowDef.Height = _sHideElement;
 
         if (_twoColumns.IsChecked == true)
         {
@@ -354,17 +354,17 @@ public partial class MainWindow : Window
             _splitter25.Visibility  = Visibility.Collapsed;
             _splitter26.Visibility  = Visibility.Collapsed;
 
-            _diagram22RowDef.Height = _sSHideElement;
-            _diagram23RowDef.Height = _sSHideElement;
-            _diagram24RowDef.Height = _sSHideElement;
-            _diagram25RowDef.Height = _sSHideElement;
-            _diagram26RowDef.Height = _sSHideElement;
+            _diagram22RowDef.Height = _sHideElement;
+            _diagram23RowDef.Height = _sHideElement;
+            _diagram24RowDef.Height = _sHideElement;
+            _diagram25RowDef.Height = _sHideElement;
+            _diagram26RowDef.Height = _sHideElement;
 
-            _splitter22RowDef.Height = _sSHideElement;
-            _splitter23RowDef.Height = _sSHideElement;
-            _splitter24RowDef.Height = _sSHideElement;
-            _splitter25RowDef.Height = _sSHideElement;
-            _splitter26RowDef.Height = _sSHideElement;
+            _splitter22RowDef.Height = _sHideElement;
+            _splitter23RowDef.Height = _sHideElement;
+            _splitter24RowDef.Height = _sHideElement;
+            _splitter25RowDef.Height = _sHideElement;
+            _splitter26RowDef.Height = _sHideElement;
         }
     }
 
@@ -383,16 +383,16 @@ public partial class MainWindow : Window
         _splitter6.Visibility  = Visibility.Collapsed;
 
         _diagram2RowDef.Height = _diagram1RowDef.Height;
-        _diagram3RowDef.Height = _sSHideElement;
-        _diagram4RowDef.Height = _sSHideElement;
-        _diagram5RowDef.Height = _sSHideElement;
-        _diagram6RowDef.Height = _sSHideElement;
+        _diagram3RowDef.Height = _sHideElement;
+        _diagram4RowDef.Height = _sHideElement;
+        _diagram5RowDef.Height = _sHideElement;
+        _diagram6RowDef.Height = _sHideElement;
 
-        _splitter2RowDef.Height = _sSShowSplitter;
-        _splitter3RowDef.Height = _sSHideElement;
-        _splitter4RowDef.Height = _sSHideElement;
-        _splitter5RowDef.Height = _sSHideElement;
-        _splitter6RowDef.Height = _sSHideElement;
+        _splitter2RowDef.Height = _sShowSplitter;
+        _splitter3RowDef.Height = _sHideElement;
+        _splitter4RowDef.Height = _sHideElement;
+        _splitter5RowDef.Height = _sHideElement;
+        _splitter6RowDef.Height = _sHideElement;
 
         if (_twoColumns.IsChecked == true)
         {
@@ -409,16 +409,16 @@ public partial class MainWindow : Window
             _splitter26.Visibility  = Visibility.Collapsed;
 
             _diagram22RowDef.Height = _diagram21RowDef.Height;
-            _diagram23RowDef.Height = _sSHideElement;
-            _diagram24RowDef.Height = _sSHideElement;
-            _diagram25RowDef.Height = _sSHideElement;
-            _diagram26RowDef.Height = _sSHideElement;
+            _diagram23RowDef.Height = _sHideElement;
+            _diagram24RowDef.Height = _sHideElement;
+            _diagram25RowDef.Height = _sHideElement;
+            _diagram26RowDef.Height = _sHideElement;
 
-            _splitter22RowDef.Height = _sSShowSplitter;
-            _splitter23RowDef.Height = _sSHideElement;
-            _splitter24RowDef.Height = _sSHideElement;
-            _splitter25RowDef.Height = _sSHideElement;
-            _splitter26RowDef.Height = _sSHideElement;
+            _splitter22RowDef.Height = _sShowSplitter;
+            _splitter23RowDef.Height = _sHideElement;
+            _splitter24RowDef.Height = _sHideElement;
+            _splitter25RowDef.Height = _sHideElement;
+            _splitter26RowDef.Height = _sHideElement;
         }
     }
 
@@ -438,15 +438,15 @@ public partial class MainWindow : Window
 
         _diagram2RowDef.Height = _diagram1RowDef.Height;
         _diagram3RowDef.Height = _diagram1RowDef.Height;
-        _diagram4RowDef.Height = _sSHideElement;
-        _diagram5RowDef.Height = _sSHideElement;
-        _diagram6RowDef.Height = _sSHideElement;
+        _diagram4RowDef.Height = _sHideElement;
+        _diagram5RowDef.Height = _sHideElement;
+        _diagram6RowDef.Height = _sHideElement;
 
-        _splitter2RowDef.Height = _sSShowSplitter;
-        _splitter3RowDef.Height = _sSShowSplitter;
-        _splitter4RowDef.Height = _sSHideElement;
-        _splitter5RowDef.Height = _sSHideElement;
-        _splitter6RowDef.Height = _sSHideElement;
+        _splitter2RowDef.Height = _sShowSplitter;
+        _splitter3RowDef.Height = _sShowSplitter;
+        _splitter4RowDef.Height = _sHideElement;
+        _splitter5RowDef.Height = _sHideElement;
+        _splitter6RowDef.Height = _sHideElement;
 
         if (_twoColumns.IsChecked == true)
         {
@@ -464,15 +464,15 @@ public partial class MainWindow : Window
 
             _diagram22RowDef.Height = _diagram21RowDef.Height;
             _diagram23RowDef.Height = _diagram21RowDef.Height;
-            _diagram24RowDef.Height = _sSHideElement;
-            _diagram25RowDef.Height = _sSHideElement;
-            _diagram26RowDef.Height = _sSHideElement;
+            _diagram24RowDef.Height = _sHideElement;
+            _diagram25RowDef.Height = _sHideElement;
+            _diagram26RowDef.Height = _sHideElement;
 
-            _splitter22RowDef.Height = _sSShowSplitter;
-            _splitter23RowDef.Height = _sSShowSplitter;
-            _splitter24RowDef.Height = _sSHideElement;
-            _splitter25RowDef.Height = _sSHideElement;
-            _splitter26RowDef.Height = _sSHideElement;
+            _splitter22RowDef.Height = _sShowSplitter;
+            _splitter23RowDef.Height = _sShowSplitter;
+            _splitter24RowDef.Height = _sHideElement;
+            _splitter25RowDef.Height = _sHideElement;
+            _splitter26RowDef.Height = _sHideElement;
         }
     }
 
@@ -493,14 +493,14 @@ public partial class MainWindow : Window
         _diagram2RowDef.Height = _diagram1RowDef.Height;
         _diagram3RowDef.Height = _diagram1RowDef.Height;
         _diagram4RowDef.Height = _diagram1RowDef.Height;
-        _diagram5RowDef.Height = _sSHideElement;
-        _diagram6RowDef.Height = _sSHideElement;
+        _diagram5RowDef.Height = _sHideElement;
+        _diagram6RowDef.Height = _sHideElement;
 
-        _splitter2RowDef.Height = _sSShowSplitter;
-        _splitter3RowDef.Height = _sSShowSplitter;
-        _splitter4RowDef.Height = _sSShowSplitter;
-        _splitter5RowDef.Height = _sSHideElement;
-        _splitter6RowDef.Height = _sSHideElement;
+        _splitter2RowDef.Height = _sShowSplitter;
+        _splitter3RowDef.Height = _sShowSplitter;
+        _splitter4RowDef.Height = _sShowSplitter;
+        _splitter5RowDef.Height = _sHideElement;
+        _splitter6RowDef.Height = _sHideElement;
 
         if (_twoColumns.IsChecked == true)
         {
@@ -519,14 +519,14 @@ public partial class MainWindow : Window
             _diagram22RowDef.Height = _diagram21RowDef.Height;
             _diagram23RowDef.Height = _diagram21RowDef.Height;
             _diagram24RowDef.Height = _diagram21RowDef.Height;
-            _diagram25RowDef.Height = _sSHideElement;
-            _diagram26RowDef.Height = _sSHideElement;
+            _diagram25RowDef.Height = _sHideElement;
+            _diagram26RowDef.Height = _sHideElement;
 
-            _splitter22RowDef.Height = _sSShowSplitter;
-            _splitter23RowDef.Height = _sSShowSplitter;
-            _splitter24RowDef.Height = _sSShowSplitter;
-            _splitter25RowDef.Height = _sSHideElement;
-            _splitter26RowDef.Height = _sSHideElement;
+            _splitter22RowDef.Height = _sShowSplitter;
+            _splitter23RowDef.Height = _sShowSplitter;
+            _splitter24RowDef.Height = _sShowSplitter;
+            _splitter25RowDef.Height = _sHideElement;
+            _splitter26RowDef.Height = _sHideElement;
         }
     }
 
@@ -548,13 +548,13 @@ public partial class MainWindow : Window
         _diagram3RowDef.Height = _diagram1RowDef.Height;
         _diagram4RowDef.Height = _diagram1RowDef.Height;
         _diagram5RowDef.Height = _diagram1RowDef.Height;
-        _diagram6RowDef.Height = _sSHideElement;
+        _diagram6RowDef.Height = _sHideElement;
 
-        _splitter2RowDef.Height = _sSShowSplitter;
-        _splitter3RowDef.Height = _sSShowSplitter;
-        _splitter4RowDef.Height = _sSShowSplitter;
-        _splitter5RowDef.Height = _sSShowSplitter;
-        _splitter6RowDef.Height = _sSHideElement;
+        _splitter2RowDef.Height = _sShowSplitter;
+        _splitter3RowDef.Height = _sShowSplitter;
+        _splitter4RowDef.Height = _sShowSplitter;
+        _splitter5RowDef.Height = _sShowSplitter;
+        _splitter6RowDef.Height = _sHideElement;
 
         if (_twoColumns.IsChecked == true)
         {
@@ -574,13 +574,13 @@ public partial class MainWindow : Window
             _diagram23RowDef.Height = _diagram21RowDef.Height;
             _diagram24RowDef.Height = _diagram21RowDef.Height;
             _diagram25RowDef.Height = _diagram21RowDef.Height;
-            _diagram26RowDef.Height = _sSHideElement;
+            _diagram26RowDef.Height = _sHideElement;
 
-            _splitter22RowDef.Height = _sSShowSplitter;
-            _splitter23RowDef.Height = _sSShowSplitter;
-            _splitter24RowDef.Height = _sSShowSplitter;
-            _splitter25RowDef.Height = _sSShowSplitter;
-            _splitter26RowDef.Height = _sSHideElement;
+            _splitter22RowDef.Height = _sShowSplitter;
+            _splitter23RowDef.Height = _sShowSplitter;
+            _splitter24RowDef.Height = _sShowSplitter;
+            _splitter25RowDef.Height = _sShowSplitter;
+            _splitter26RowDef.Height = _sHideElement;
         }
     }
 
@@ -604,11 +604,11 @@ public partial class MainWindow : Window
         _diagram5RowDef.Height = _diagram1RowDef.Height;
         _diagram6RowDef.Height = _diagram1RowDef.Height;
 
-        _splitter2RowDef.Height = _sSShowSplitter;
-        _splitter3RowDef.Height = _sSShowSplitter;
-        _splitter4RowDef.Height = _sSShowSplitter;
-        _splitter5RowDef.Height = _sSShowSplitter;
-        _splitter6RowDef.Height = _sSShowSplitter;
+        _splitter2RowDef.Height = _sShowSplitter;
+        _splitter3RowDef.Height = _sShowSplitter;
+        _splitter4RowDef.Height = _sShowSplitter;
+        _splitter5RowDef.Height = _sShowSplitter;
+        _splitter6RowDef.Height = _sShowSplitter;
 
         if (_twoColumns.IsChecked == true)
         {
@@ -630,11 +630,11 @@ public partial class MainWindow : Window
             _diagram25RowDef.Height = _diagram21RowDef.Height;
             _diagram26RowDef.Height = _diagram21RowDef.Height;
 
-            _splitter22RowDef.Height = _sSShowSplitter;
-            _splitter23RowDef.Height = _sSShowSplitter;
-            _splitter24RowDef.Height = _sSShowSplitter;
-            _splitter25RowDef.Height = _sSShowSplitter;
-            _splitter26RowDef.Height = _sSShowSplitter;
+            _splitter22RowDef.Height = _sShowSplitter;
+            _splitter23RowDef.Height = _sShowSplitter;
+            _splitter24RowDef.Height = _sShowSplitter;
+            _splitter25RowDef.Height = _sShowSplitter;
+            _splitter26RowDef.Height = _sShowSplitter;
         }
     }
 
@@ -711,7 +711,7 @@ public partial class MainWindow : Window
         _splitterColumns.Visibility  = Visibility.Visible;
 
         _column2ColDef.Width         = _column1ColDef.Width;
-        _splitterColDef.Width        = _sSShowSplitter;
+        _splitterColDef.Width        = _sShowSplitter;
 
         _diagram21.Visibility        = Visibility.Visible;
 
@@ -758,8 +758,8 @@ public partial class MainWindow : Window
     {
         _gridSecondColumn.Visibility = Visibility.Collapsed;
 
-        _column2ColDef.Width = _sSHideElement;
-        _splitterColDef.Width = _sSHideElement;
+        _column2ColDef.Width = _sHideElement;
+        _splitterColDef.Width = _sHideElement;
 
         _diagram21.Visibility = Visibility.Collapsed;
         _diagram22.Visibility = Visibility.Collapsed;
@@ -774,17 +774,17 @@ public partial class MainWindow : Window
         _splitter25.Visibility = Visibility.Collapsed;
         _splitter26.Visibility = Visibility.Collapsed;
 
-        _diagram22RowDef.Height = _sSHideElement;
-        _diagram23RowDef.Height = _sSHideElement;
-        _diagram24RowDef.Height = _sSHideElement;
-        _diagram25RowDef.Height = _sSHideElement;
-        _diagram26RowDef.Height = _sSHideElement;
+        _diagram22RowDef.Height = _sHideElement;
+        _diagram23RowDef.Height = _sHideElement;
+        _diagram24RowDef.Height = _sHideElement;
+        _diagram25RowDef.Height = _sHideElement;
+        _diagram26RowDef.Height = _sHideElement;
 
-        _splitter22RowDef.Height = _sSHideElement;
-        _splitter23RowDef.Height = _sSHideElement;
-        _splitter24RowDef.Height = _sSHideElement;
-        _splitter25RowDef.Height = _sSHideElement;
-        _splitter26RowDef.Height = _sSHideElement;
+        _splitter22RowDef.Height = _sHideElement;
+        _splitter23RowDef.Height = _sHideElement;
+        _splitter24RowDef.Height = _sHideElement;
+        _splitter25RowDef.Height = _sHideElement;
+        _splitter26RowDef.Height = _sHideElement;
 
         ((MainViewModel)DataContext).IsTwoColumns = false;
     }
@@ -1398,13 +1398,13 @@ public partial class MainWindow : Window
         if (timelineMarkerTimeBackup == null)
             return;
 
-        DateTime newTimAleineMarkerTime;
+        DateTime newTimelineMarkerTime;
         int counterForPrevention = 0;
         do
         {
-            newTimAleineMarkerTime = GetNextTimelineMarkerTime(nrOfValuesToMove);
+            newTimelineMarkerTime = GetNextTimelineMarkerTime(nrOfValuesToMove);
 
-            if (newTimAleineMarkerTime == CoreViewModel.DateTimeReference || newTimAleineMarkerTime == ((CoreViewModel)DataContext).LogDataDurationMax || counterForPrevention > 100)
+            if (newTimelineMarkerTime == CoreViewModel.DateTimeReference || newTimelineMarkerTime == ((CoreViewModel)DataContext).LogDataDurationMax || counterForPrevention > 100)
                 break;
 
             if (nrOfValuesToMove > 0)
@@ -1414,13 +1414,13 @@ public partial class MainWindow : Window
 
             counterForPrevention += 1;
             
-        } while (newTimAleineMarkerTime == CoreViewModel.TimelineMarkerTime);
+        } while (newTimelineMarkerTime == CoreViewModel.TimelineMarkerTime);
 
         CoreViewModel.TimelineMarkerIndexFile3 =
         CoreViewModel.TimelineMarkerIndexFile2 =
         CoreViewModel.TimelineMarkerIndexFile1 = -1;
         
-        ((DiagramViewModel)_diagram1.DataContext).UpdateTimelineMarkerData(newTimAleineMarkerTime);
+        ((DiagramViewModel)_diagram1.DataContext).UpdateTimelineMarkerData(newTimelineMarkerTime);
         ((DiagramViewModel)_diagram1.DataContext).InvokeTimelineMarkerTimeChanged();
     }
 
