@@ -1187,15 +1187,15 @@ namespace LogViewer.UserControls
             // Mouse Y grows downward from the top, while the axis position is taken from the
             // bottom. With a plot height of 200 and the mouse at Y 50, the axis is asked for the
             // value 150 pixels up.
-            var minAxisPosition = plotArea.ActualHeight - actualPosition.Y;
+            var axisPosition = plotArea.ActualHeight - actualPosition.Y;
             // The cast to double expects a numeric axis, as with the linear timeline axis.
-            var maxAxisValue = (double)axisY1.GetValueAtPosition(new UnitValue(minAxisPosition, Unit.Pixels));
+            var axisValue = (double)axisY1.GetValueAtPosition(new UnitValue(axisPosition, Unit.Pixels));
             var viewModel = (DiagramViewModel)DataContext;
             // A new HoverPoint object is assigned each time, rather than the previous one being
             // changed in place.
             viewModel.ToolTipHoverPoint = new DiagramViewModel.HoverPoint
             {
-                Position = new Point(0, maxAxisValue)
+                Position = new Point(0, axisValue)
             };
         }
 

@@ -1129,13 +1129,13 @@ namespace LogViewer.ViewModels
       }
       else  // At least two diagrams in DockedWindow
       {
-        int nrOfDiagrams = ListDiagramChangeAllChange[ControlPosition];
+        int changeAllValue = ListDiagramChangeAllChange[ControlPosition];
 
-        if (nrOfDiagrams == 0)
+        if (changeAllValue == 0)
           return;
 
-        if (LogCategorySelected - nrOfDiagrams >= 0)
-          LogCategorySelected -= nrOfDiagrams;
+        if (LogCategorySelected - changeAllValue >= 0)
+          LogCategorySelected -= changeAllValue;
         else
         {
           int temp = 0;
@@ -1143,9 +1143,9 @@ namespace LogViewer.ViewModels
           {
             temp += LogCategories.Count;
           }
-          while ((temp + LogCategorySelected - nrOfDiagrams) < 0);
+          while ((temp + LogCategorySelected - changeAllValue) < 0);
 
-          LogCategorySelected = temp + LogCategorySelected - nrOfDiagrams;
+          LogCategorySelected = temp + LogCategorySelected - changeAllValue;
         }
       }
     }
@@ -1193,15 +1193,15 @@ namespace LogViewer.ViewModels
       }
       else  // At least two diagrams in DockedWindow
       {
-        var nrOfDiagrams = ListDiagramChangeAllChange[ControlPosition];
+        var changeAllValue = ListDiagramChangeAllChange[ControlPosition];
 
-        if (nrOfDiagrams == 0)
+        if (changeAllValue == 0)
           return;
 
-        if (LogCategorySelected + nrOfDiagrams <= LogCategories.Count - 1)
-          LogCategorySelected += nrOfDiagrams;
+        if (LogCategorySelected + changeAllValue <= LogCategories.Count - 1)
+          LogCategorySelected += changeAllValue;
         else
-          LogCategorySelected = (LogCategorySelected + nrOfDiagrams) % LogCategories.Count;
+          LogCategorySelected = (LogCategorySelected + changeAllValue) % LogCategories.Count;
       }
     }
 

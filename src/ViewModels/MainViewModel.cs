@@ -425,9 +425,9 @@ namespace LogViewer.ViewModels
 
             try
             {
-                int timeInMicroSeconds = Convert.ToInt32(parameter.ToString());
+                int nrOfValuesToMove = Convert.ToInt32(parameter.ToString());
 
-                InvokeTimelineMarkerChangingTimeByKeyboard(timeInMicroSeconds); 
+                InvokeTimelineMarkerChangingTimeByKeyboard(nrOfValuesToMove); 
             }
             catch (Exception)
             {

@@ -91,20 +91,20 @@ public partial class MainWindow : Window
 
         if (File.Exists(clsaFile))
         {
-            List<string> headerList = [];
+            List<string> allCmdLineArgs = [];
 
             List<string> cmdLineArgsClsaFile = GetCmdLineArgsFromFile(clsaFile);
             foreach (string arg in cmdLineArgsClsaFile)
             {
-                headerList.Add(arg);
+                allCmdLineArgs.Add(arg);
             }
 
             foreach (string arg in App.CmdLineArgs)
             {
-                headerList.Add(arg);
+                allCmdLineArgs.Add(arg);
             }
 
-            App.CmdLineArgs = headerList;
+            App.CmdLineArgs = allCmdLineArgs;
         }
 
         if (App.CmdLineArgs.Count > 0)
@@ -168,7 +168,7 @@ public partial class MainWindow : Window
 
     private List<string> CheckForLogFileTypeDefinitionAndSortCmdLineArgs(List<string> cmdLineArgs)
     {
-        List<string> headerList = [];
+        List<string> sortedCmdLineArgs = [];
 
         string setupFile = null;
         string styleFile = null;
@@ -210,21 +210,21 @@ public partial class MainWindow : Window
             }
             else
             {
-                headerList.Add(arg);
+                sortedCmdLineArgs.Add(arg);
             }
         }
 
         if (setupFile != null)
         {
-            headerList.Add(setupFile);
+            sortedCmdLineArgs.Add(setupFile);
         }
 
         if (styleFile != null)
         {
-            headerList.Add(styleFile);
+            sortedCmdLineArgs.Add(styleFile);
         }
 
-        return headerList;
+        return sortedCmdLineArgs;
     }
 
     private void LoadFiles(List<string> files)
@@ -1437,7 +1437,7 @@ public partial class MainWindow : Window
         ((DiagramViewModel)_diagram1.DataContext).InvokeTimelineMarkerTimeChanged();
     }
 
-    private DateTime GetNextTimelineMarkerTime(int nrOfSecondsToChange)
+    private DateTime GetNextTimelineMarkerTime(int nrOfValuesToMove)
     {
         var viewModel = (MainViewModel)DataContext;
 
@@ -1458,20 +1458,20 @@ public partial class MainWindow : Window
 
         List<DateTime> logDataTimestamp = logDataFile.LogDataTimestamp;
 
-        int index2 = 0;
-        if (index + nrOfSecondsToChange < 0)
+        int newIndex = 0;
+        if (index + nrOfValuesToMove < 0)
         {
-            index2 = 0;
+            newIndex = 0;
         }
-        else if (index + nrOfSecondsToChange > logDataTimestamp.Count - 1)
+        else if (index + nrOfValuesToMove > logDataTimestamp.Count - 1)
         {
-            index2 = logDataTimestamp.Count - 1;
+            newIndex = logDataTimestamp.Count - 1;
         }
         else
         {
-            index2 = index + nrOfSecondsToChange;
+            newIndex = index + nrOfValuesToMove;
         }
 
-        return logDataTimestamp[index2];
+        return logDataTimestamp[newIndex];
     }
 }
