@@ -206,36 +206,36 @@ namespace LogViewer.Commands
                 logDataStatistic.Add(new SortedDictionary<double, int>());
             }
 
-            double period = 1;
+            double factor = 1;
             long refTicks = CoreViewModel.DateTimeReference.Ticks;
-            long timerValue = _openFileInfo.SetDuration.Ticks - refTicks;
-            long lenValue = _openFileInfo.FileDuration.Ticks - refTicks;
+            long setDurationTicks = _openFileInfo.SetDuration.Ticks - refTicks;
+            long fileDurationTicks = _openFileInfo.FileDuration.Ticks - refTicks;
 
             if (!_fileIsRead && !_openFileInfo.EditMode && !_openFileInfo.ZoomMode)
             {
                 if (CoreViewModel.IsOnlyOneLogFile)
                 {
-                    period = (double)timerValue / lenValue;
+                    factor = (double)setDurationTicks / fileDurationTicks;
                 }
                 else
                 {
-                    long lenValueMax = _viewModel.LogDataDurationMax.Ticks - refTicks;
-                    if (timerValue > lenValueMax)
+                    long logDataLongestTimeTicks = _viewModel.LogDataDurationMax.Ticks - refTicks;
+                    if (setDurationTicks > logDataLongestTimeTicks)
                     {
-                        period = (double)timerValue / lenValue;
+                        factor = (double)setDurationTicks / fileDurationTicks;
                     }
                     else
                     {
-                        period = (double)timerValue / lenValueMax;
+                        factor = (double)setDurationTicks / logDataLongestTimeTicks;
                     }
                 }
             }
             else if (_openFileInfo.ZoomMode)
             {
-                period = (double)timerValue / lenValue;
+                factor = (double)setDurationTicks / fileDurationTicks;
             }
 
-            int part = Convert.ToInt32(_allLogLines.Count * period) / 2000 + 1;
+            int step = Convert.ToInt32(_allLogLines.Count * factor) / 2000 + 1;
 
             _initDateTime = CoreViewModel.DateTimeReference;
             _startTimeInitialized = false;
@@ -286,7 +286,7 @@ namespace LogViewer.Commands
                         continue;
                     }
 
-                    bool localChecker = posLine % part == 0;
+                    bool addValue = posLine % step == 0;
                     bool validTimestamp = logDataTimestamp.Count > 0;
 
                     // Timestamp
@@ -304,7 +304,7 @@ namespace LogViewer.Commands
                         }
                     }
 
-                    if (localChecker)
+                    if (addValue)
                     {
                         logDataTimestamp.Add(dtLocal);
                     }
@@ -328,7 +328,7 @@ namespace LogViewer.Commands
                             }
                         }
 
-                        if (localChecker)
+                        if (addValue)
                         {
                             logDataChart.Add(numValue);
                         }

@@ -141,31 +141,31 @@ namespace LogViewer.Commands
             }
 
             double factor = 1.0;
-            long startTimeMillis = CoreViewModel.DateTimeReference.Ticks;
-            long setDurationMillis = _openFileInfo.SetDuration.Ticks - startTimeMillis;
-            long fileDurationMillis = _openFileInfo.FileDuration.Ticks - startTimeMillis;
+            long startTimeTicks = CoreViewModel.DateTimeReference.Ticks;
+            long setDurationTicks = _openFileInfo.SetDuration.Ticks - startTimeTicks;
+            long fileDurationTicks = _openFileInfo.FileDuration.Ticks - startTimeTicks;
             if (!_fileIsRead && !_openFileInfo.EditMode && !_openFileInfo.ZoomMode)
             {
                 if (CoreViewModel.IsOnlyOneLogFile)
                 {
-                    factor = (double)setDurationMillis / (double)fileDurationMillis;
+                    factor = (double)setDurationTicks / (double)fileDurationTicks;
                 }
                 else
                 {
-                    long logDataLongestTimeMillis = _viewModel.LogDataDurationMax.Ticks - startTimeMillis;
-                    if (setDurationMillis > logDataLongestTimeMillis)
+                    long logDataLongestTimeTicks = _viewModel.LogDataDurationMax.Ticks - startTimeTicks;
+                    if (setDurationTicks > logDataLongestTimeTicks)
                     {
-                        factor = (double)setDurationMillis / (double)fileDurationMillis;
+                        factor = (double)setDurationTicks / (double)fileDurationTicks;
                     }
                     else
                     {
-                        factor = (double)setDurationMillis / (double)logDataLongestTimeMillis;
+                        factor = (double)setDurationTicks / (double)logDataLongestTimeTicks;
                     }
                 }
             }
             else if (_openFileInfo.ZoomMode)
             {
-                factor = (double)setDurationMillis / (double)fileDurationMillis;
+                factor = (double)setDurationTicks / (double)fileDurationTicks;
             }
 
             int step = (Convert.ToInt32(_allLogLines.Count * factor) / 2000) + 1;

@@ -298,11 +298,11 @@ namespace LogViewer.Commands
 
       int listCategoriesCount = _listCategories.Count;
       List<DateTime> timestamps = new List<DateTime>(_allLogLines.Count);
-      List<List<double>> statistics = new List<List<double>>(listCategoriesCount);
+      List<List<double>> logDataTimeline = new List<List<double>>(listCategoriesCount);
       List<SortedDictionary<double, int>> statisticValues = new List<SortedDictionary<double, int>>(listCategoriesCount);
       for (int i = 0; i < listCategoriesCount; i++)
         {
-        statistics.Add(new List<double>());
+        logDataTimeline.Add(new List<double>());
         statisticValues.Add(new SortedDictionary<double, int>());
         }
 
@@ -318,14 +318,14 @@ namespace LogViewer.Commands
           }
         else
           {
-          long maxTicks2 = _viewModel.LogDataDurationMax.Ticks - ticksReference;
-          if (setTicks > maxTicks2)
+          long maxTicksAllFiles = _viewModel.LogDataDurationMax.Ticks - ticksReference;
+          if (setTicks > maxTicksAllFiles)
             {
             factorSetToDurationTime = (double)setTicks / (double)maxTicks;
             }
           else
             {
-            factorSetToDurationTime = (double)setTicks / (double)maxTicks2;
+            factorSetToDurationTime = (double)setTicks / (double)maxTicksAllFiles;
             }
           }
         }
@@ -433,7 +433,7 @@ namespace LogViewer.Commands
             nrOfLogEntries++;
             for (int catPos = _firstCategoryPos; catPos < _nrOfCategories + _firstCategoryPos; catPos++)
               {
-              List<double> statistic = statistics[catPos - _firstCategoryPos];
+              List<double> timelineValues = logDataTimeline[catPos - _firstCategoryPos];
               SortedDictionary<double, int> statisticValue = statisticValues[catPos - _firstCategoryPos];
               string valueToParse = valuesPerLine[catPos].Trim();
               double value;
@@ -460,7 +460,7 @@ namespace LogViewer.Commands
                 else if (timestampsHaveEntries)
                   {
                   // for HWINFO Min/Max and other values
-                  value = statistic[statistic.Count - 1];
+                  value = timelineValues[timelineValues.Count - 1];
                   }
                 else
                   {
@@ -471,7 +471,7 @@ namespace LogViewer.Commands
               // we use fine factor because we have too much data (in GUI shows like black screen) and so need to have less data
               if (doFineFactor)
                 {
-                statistic.Add(value);
+                timelineValues.Add(value);
                 }
 
               // for min, max, average
@@ -511,7 +511,7 @@ namespace LogViewer.Commands
         CoreViewModel.LogDataFile logDataFile = new CoreViewModel.LogDataFile
           {
           LogDataTimestamp = timestamps,
-          LogDataTimeline = statistics,
+          LogDataTimeline = logDataTimeline,
           LogDataStatistic = statisticValues,
           LogCategories = _listCategories,
           LogCategoriesToShow = listCategoriesToShow,
