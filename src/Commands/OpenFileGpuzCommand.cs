@@ -148,24 +148,24 @@ namespace LogViewer.Commands
             {
                 if (CoreViewModel.IsOnlyOneLogFile)
                 {
-                    factor = (double)setDurationTicks / (double)fileDurationTicks;
+                    factor = (double)setDurationTicks / fileDurationTicks;
                 }
                 else
                 {
                     long logDataLongestTimeTicks = _viewModel.LogDataDurationMax.Ticks - startTimeTicks;
                     if (setDurationTicks > logDataLongestTimeTicks)
                     {
-                        factor = (double)setDurationTicks / (double)fileDurationTicks;
+                        factor = (double)setDurationTicks / fileDurationTicks;
                     }
                     else
                     {
-                        factor = (double)setDurationTicks / (double)logDataLongestTimeTicks;
+                        factor = (double)setDurationTicks / logDataLongestTimeTicks;
                     }
                 }
             }
             else if (_openFileInfo.ZoomMode)
             {
-                factor = (double)setDurationTicks / (double)fileDurationTicks;
+                factor = (double)setDurationTicks / fileDurationTicks;
             }
 
             int step = (Convert.ToInt32(_allLogLines.Count * factor) / 2000) + 1;

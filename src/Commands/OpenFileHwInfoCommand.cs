@@ -276,8 +276,7 @@ namespace LogViewer.Commands
     private List<string> SplitLogFileCategories(string lineWithCategories)
       {
       var matches = new Regex("((?<=\")[^\"]*(?=\"(,|$)+)|(?<=,|^)[^,\"]*(?=,|$))").Matches(lineWithCategories).Cast<object>();
-      List<string> splitCategories = new List<string>(matches.Select(match => match.ToString()));
-      return splitCategories;
+      return new List<string>(matches.Select(match => match.ToString()));
       }
 
     private void GetLogFileData()
@@ -314,24 +313,24 @@ namespace LogViewer.Commands
         {
         if (CoreViewModel.IsOnlyOneLogFile)
           {
-          factorSetToDurationTime = (double)setTicks / (double)maxTicks;
+          factorSetToDurationTime = (double)setTicks / maxTicks;
           }
         else
           {
           long maxTicksAllFiles = _viewModel.LogDataDurationMax.Ticks - ticksReference;
           if (setTicks > maxTicksAllFiles)
             {
-            factorSetToDurationTime = (double)setTicks / (double)maxTicks;
+            factorSetToDurationTime = (double)setTicks / maxTicks;
             }
           else
             {
-            factorSetToDurationTime = (double)setTicks / (double)maxTicksAllFiles;
+            factorSetToDurationTime = (double)setTicks / maxTicksAllFiles;
             }
           }
         }
       else if (_openFileInfo.ZoomMode)
         {
-        factorSetToDurationTime = (double)setTicks / (double)maxTicks;
+        factorSetToDurationTime = (double)setTicks / maxTicks;
         }
 
       int fineFactor = (Convert.ToInt32(_allLogLines.Count * factorSetToDurationTime) / 2000) + 1;

@@ -45,8 +45,7 @@ namespace LogViewer.Commands
         Filter = "PNG File|*.png|JPEG File|*.jpg|TIFF File|*.tif|Bitmap File|*.bmp"
         };
 
-      bool? showDialog = saveFileDialog.ShowDialog();
-      if (showDialog.GetValueOrDefault() == true)
+      if (saveFileDialog.ShowDialog() == true)
         {
         Thread.Sleep(1000); // to have GUI to close dialog properly
         try

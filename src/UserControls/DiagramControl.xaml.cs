@@ -841,8 +841,7 @@ namespace LogViewer.UserControls
             var diagramControl = (DiagramControl)d;
             // Any new style also switches the view model into user mode, whatever IsUserMode holds
             // on this control.
-            var style = (CoreViewModel.UserModeStyle)e.NewValue;
-            ((DiagramViewModel)diagramControl.DataContext).UserStyle = style;
+            ((DiagramViewModel)diagramControl.DataContext).UserStyle = (CoreViewModel.UserModeStyle)e.NewValue;
             ((DiagramViewModel)diagramControl.DataContext).IsUserMode = true;
         }
         /// <summary>

@@ -1911,13 +1911,11 @@ namespace LogViewer.ViewModels
 
     private void UpdateHorizontalLine()
     {
-      var cc = new ChartingCollection<DateTime, double>
+      ItemsSourceTimelineHorizontalLine = new ChartingCollection<DateTime, double>
       {
         new ChartSet<DateTime, double>(DateTimeReference, Math.Round(ToolTipHoverPoint.Position.Y, 2)),
         new ChartSet<DateTime, double>(LogDataDurationMax, Math.Round(ToolTipHoverPoint.Position.Y, 2))
       };
-
-      ItemsSourceTimelineHorizontalLine = cc;
     }
 
     private double RoundTripleValues(double value)

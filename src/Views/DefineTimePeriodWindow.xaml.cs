@@ -294,7 +294,7 @@ namespace LogViewer.Views
             // 14,634,146, and the division below gives about 3,000,066,178, which becomes 00:05:00
             // after the whole-second cut.
             timeTicks -= Convert.ToInt64(_actualDiagramDurationInTicks / 410.0);
-            timeTicks = Convert.ToInt64((double)timeTicks / 0.9951);
+            timeTicks = Convert.ToInt64(timeTicks / 0.9951);
             // Clamping keeps the marker inside the shown range when the pointer is left or right
             // of the plotted data.
             if (timeTicks < 0)
@@ -363,22 +363,20 @@ namespace LogViewer.Views
         {
             // A marker is a two-point vertical line at the chosen time, so it has to be rebuilt
             // whenever _min or _max change.
-            var start = new ChartingCollection<DateTime, double>
+            TimelineStart = new ChartingCollection<DateTime, double>
             {
                 new ChartSet<DateTime, double>(SetStartTime, _min),
                 new ChartSet<DateTime, double>(SetStartTime, _max)
             };
-            TimelineStart = start;
         }
 
         private void ShowEndLine()
         {
-            var end = new ChartingCollection<DateTime, double>
+            TimelineEnd = new ChartingCollection<DateTime, double>
             {
                 new ChartSet<DateTime, double>(SetEndTime, _min),
                 new ChartSet<DateTime, double>(SetEndTime, _max)
             };
-            TimelineEnd = end;
         }
 
         private void SetMinMaxValues(int logCategorySelectedInFile)

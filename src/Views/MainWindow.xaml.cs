@@ -1356,8 +1356,7 @@ public partial class MainWindow : Window
 
             if (openDlg.ShowDialog() == true)
             {
-                string fileName = openDlg.FileName;
-                ((MainViewModel)DataContext).LoadSetupCommand.Execute(fileName);
+                ((MainViewModel)DataContext).LoadSetupCommand.Execute(openDlg.FileName);
             }
         }
         catch (Exception ex)
