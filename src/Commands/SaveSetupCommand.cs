@@ -1,3 +1,4 @@
+using LogViewer.Helpers;
 using LogViewer.ViewModels;
 
 using System;
@@ -72,8 +73,8 @@ namespace LogViewer.Commands
       setupLines.Add("");
       setupLines.Add("# ------------------------------- Main");
       setupLines.Add("Log Application: " + GetLogApplication());
-      setupLines.Add(string.Format("{0} {1}", "Number of diagrams:", _viewModel.NrOfDiagrams));
-      setupLines.Add(string.Format("{0} {1}", "Number of files:", _viewModel.NrOfFiles));
+      setupLines.Add(string.Format("{0} {1}", StaticSetupStrings.NumberOfDiagrams, _viewModel.NrOfDiagrams));
+      setupLines.Add(string.Format("{0} {1}", StaticSetupStrings.NumberOfFiles, _viewModel.NrOfFiles));
       setupLines.Add("Two columns: " + _viewModel.IsTwoColumns);
       setupLines.Add("Show files: " + _viewModel.IsFileAreaShown);
       setupLines.Add("Simple mode: " + _viewModel.IsSimpleMode);

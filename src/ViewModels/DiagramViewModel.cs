@@ -1268,7 +1268,7 @@ namespace LogViewer.ViewModels
       setupList.Add(entry);
 
       if (((MainViewModel) ParentViewModel).NrOfFiles == 1)
-        setupList.Add(string.Format("{0} {1}", "Number of categories same file:", NrOfLogCategoriesSameFile));
+        setupList.Add(string.Format("{0} {1}", StaticSetupStrings.NrOfLogCategoriesSameFile, NrOfLogCategoriesSameFile));
 
       if (((MainViewModel) ParentViewModel).NrOfFiles == 1 && NrOfLogCategoriesSameFile > 1)
       {
