@@ -2,8 +2,9 @@
  * STAND-IN for the charting toolkit assembly System.Windows.Controls.DataVisualization.Toolkit,
  * which no package registry serves. It holds only the members that Generic Log Viewer's code and
  * XAML use, written from those callers. It DRAWS NOTHING: a chart keeps its series as logical
- * children (so they inherit the DataContext and their bindings work) and a line series' value axis
- * maps a position onto the range of its data, but no chart, series or axis is rendered. On Windows
+ * children (so they inherit the DataContext and their bindings work) and a value axis that XAML
+ * sets on line series maps a position onto the range of their data, but no chart, series or axis
+ * is rendered. On Windows
  * the real toolkit assembly takes its place.
  */
 using System.Collections;
@@ -36,6 +37,11 @@ namespace System.Windows.Controls.DataVisualization
 
 namespace System.Windows.Controls.DataVisualization.Charting
 {
+    public enum AxisOrientation
+    {
+        Y
+    }
+
     public enum AxisLocation
     {
         Left,
@@ -52,29 +58,39 @@ namespace System.Windows.Controls.DataVisualization.Charting
     }
 
     /// <summary>
-    /// Value axis of one line series: a position in pixels, counted up from the bottom of the
-    /// series, is mapped linearly onto the range from the smallest to the largest dependent value.
+    /// Value axis of the line series that use it: a position in pixels, counted up from the bottom
+    /// of the series, is mapped linearly onto the range from the smallest to the largest dependent
+    /// value of all those series.
     /// </summary>
     public class LinearAxis : IRangeAxis
     {
-        private readonly Series _series;
+        private readonly List<Series> _series = new List<Series>();
 
-        internal LinearAxis(Series series)
-        {
-            _series = series;
-        }
+        public AxisOrientation Orientation { get; set; }
 
         public AxisLocation Location { get; set; }
 
+        internal void Register(Series series)
+        {
+            if (!_series.Contains(series))
+                _series.Add(series);
+        }
+
+        internal void Unregister(Series series)
+        {
+            _series.Remove(series);
+        }
+
         public IComparable GetValueAtPosition(UnitValue position)
         {
-            double[] values = _series.GetDependentValues().ToArray();
-            if (values.Length == 0 || _series.ActualHeight <= 0)
+            double[] values = _series.SelectMany(series => series.GetDependentValues()).ToArray();
+            double height = _series.Select(series => series.ActualHeight).DefaultIfEmpty().Max();
+            if (values.Length == 0 || height <= 0)
                 return 0.0;
 
             double min = values.Min();
             double max = values.Max();
-            return min + (max - min) * position.Value / _series.ActualHeight;
+            return min + (max - min) * position.Value / height;
         }
     }
 
@@ -141,12 +157,21 @@ namespace System.Windows.Controls.DataVisualization.Charting
 
     public class LineSeries : Series
     {
-        public LineSeries()
-        {
-            DependentRangeAxis = new LinearAxis(this);
-        }
+        private IRangeAxis _dependentRangeAxis;
 
-        public IRangeAxis DependentRangeAxis { get; set; }
+        /// <summary>
+        /// Null unless set, from XAML; a LinearAxis set here takes this series' values into its range.
+        /// </summary>
+        public IRangeAxis DependentRangeAxis
+        {
+            get => _dependentRangeAxis;
+            set
+            {
+                (_dependentRangeAxis as LinearAxis)?.Unregister(this);
+                _dependentRangeAxis = value;
+                (value as LinearAxis)?.Register(this);
+            }
+        }
     }
 
     public class BarSeries : Series
