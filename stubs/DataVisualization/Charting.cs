@@ -72,13 +72,7 @@ namespace System.Windows.Controls.DataVisualization.Charting
 
         internal void Register(Series series)
         {
-            if (!_series.Contains(series))
-                _series.Add(series);
-        }
-
-        internal void Unregister(Series series)
-        {
-            _series.Remove(series);
+            _series.Add(series);
         }
 
         public IComparable GetValueAtPosition(UnitValue position)
@@ -167,7 +161,6 @@ namespace System.Windows.Controls.DataVisualization.Charting
             get => _dependentRangeAxis;
             set
             {
-                (_dependentRangeAxis as LinearAxis)?.Unregister(this);
                 _dependentRangeAxis = value;
                 (value as LinearAxis)?.Register(this);
             }
